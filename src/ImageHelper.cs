@@ -108,6 +108,9 @@ namespace ThumbnailImages
                     // clipped at the bitmap edge. The strip is 6 pixels taller than the text.
                     graphics.FillRectangle(solidBrush_Bg, drawBackgroundPoint.X, drawBackgroundPoint.Y, image.Width, markTextSizeF.Height + 6);
                     graphics.DrawString(markText, font, brush, markTextPoint);
+                    solidBrush_Bg.Dispose();
+                    font.Dispose();
+                    brush.Dispose();
                 }
             }
 
